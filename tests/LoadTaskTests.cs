@@ -16,10 +16,9 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Tests
             task.SetAttribute("F_CONTENT", content);
             task.SetAttribute("F_URL", "form.html");
             TestData.AddToken(task, "approver", "alice");
-            TaskVariable variable = new TaskVariable(true);
-            variable.SetAttribute("F_ID", TestData.NewID());
-            variable.SetAttribute("F_VALUE", "250");
-            variable.Task = task;
+            TestData.AddChild(new TaskVariable(true), task, "F_VALUE", "250");
+            TestData.AddChild(new TaskUrger(true), task, "F_CONTENT", "urge");
+            TestData.AddChild(new TaskProphet(true), task, "F_CONTENT", "foresee");
             TestData.Save(task);
 
             Task loaded = TestData.Load(id);
@@ -28,6 +27,8 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Tests
             Assert.Equal("form.html", loaded.GetStringAttribute("F_URL"));
             Assert.Equal("alice", loaded.Tokens[0].Variables["approver"]);
             Assert.Equal("250", loaded.Variables[0].GetStringAttribute("F_VALUE"));
+            Assert.Equal("urge", loaded.Urgers[0].GetStringAttribute("F_CONTENT"));
+            Assert.Equal("foresee", loaded.Prophets[0].GetStringAttribute("F_CONTENT"));
             Assert.False(loaded.Changed);
             Assert.Null(TestData.Load(TestData.NewID()));
         }

@@ -24,10 +24,9 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Tests
             task.SetAttribute("F_CREATE_TIME", created);
             TestData.AddToken(task, "approver", "alice");
             TestData.AddToken(task, "skipped", "yes").Active = false;
-            new TaskVariable(true).Task = task;
-            new TaskUrger(true).Task = task;
-            new TaskProphet(true).Task = task;
-            foreach (AttributeObject child in new AttributeObject[] { task.Variables[0], task.Urgers[0], task.Prophets[0] }) child.SetAttribute("F_ID", TestData.NewID());
+            TestData.AddChild(new TaskVariable(true), task, "F_VALUE", "250");
+            TestData.AddChild(new TaskUrger(true), task, "F_CONTENT", "urge");
+            TestData.AddChild(new TaskProphet(true), task, "F_CONTENT", "foresee");
 
             TestData.Save(task);
 

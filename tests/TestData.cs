@@ -36,6 +36,13 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Tests
             return token;
         }
 
+        public static void AddChild(TaskAttributeObject child, Task task, string column, string value)
+        {
+            child.SetAttribute("F_ID", NewID());
+            child.SetAttribute(column, value);
+            child.Task = task;
+        }
+
         public static Task Load(string id)
         {
             LoadTaskAction action = new LoadTaskAction();

@@ -1,17 +1,9 @@
-using System;
-
 namespace VALRELIO.Runtime.Common.Logging
 {
     /// <summary>
-    /// The logger that VALRELIOLogManager gives, named after the class that holds it.
+    /// The logger that VALRELIOLogManager gives.
     /// </summary>
     internal class GTPLog : IGTPLog
     {
-        private Type _owner;
-
-        public GTPLog(Type owner)
-        {
-            this._owner = owner;
-        }
     }
 }

@@ -4,7 +4,7 @@ namespace VALRELIO.Runtime.Common.Logging
     {
         public static IGTPLog GetLogger<T>()
         {
-            return new GTPLog(typeof(T));
+            return new GTPLog();
         }
     }
 }
