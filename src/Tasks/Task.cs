@@ -182,7 +182,7 @@ namespace VALRELIO.Workflow.Tasks
             DoVisit(this, visited);
             for (int i = 0; i < visited.Count; i++)
             {
-                if (visited[i].Changed && !tasks.Contains(visited[i])) tasks.Add(visited[i]);
+                if (visited[i].Changed) tasks.Add(visited[i]);
             }
         }
 
