@@ -32,10 +32,10 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Actions
             DataColumn column = tasks.Tables[0].Columns[0];
             ids[0] = row[column.ColumnName].ToString();
 
-            column = tasks.Tables[0].Columns[0];
+            column = tasks.Tables[0].Columns[1];
             ids[1] = row[column.ColumnName].ToString();
 
-            column = tasks.Tables[0].Columns[0];
+            column = tasks.Tables[0].Columns[2];
             ids[2] = row[column.ColumnName].ToString();
 
             return ids;

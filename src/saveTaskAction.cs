@@ -229,10 +229,11 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Actions
             if (task.ChangedAttributes.Count == 0) return;
             if (!task.IsNew)
             {
-                // Setting the lock makes F_LOCK a changed field. The UPDATE writes the new lock
-                // value, and its WHERE matches the old one. If another writer has changed the lock
-                // first, zero rows update and the save throws TASK_CHANGED.
-                task.Lock = task.ID;
+                // Setting the lock to a fresh sequence number makes F_LOCK a changed field. The
+                // UPDATE writes the new lock value, and its WHERE matches the old one. If another
+                // writer has changed the lock first, zero rows update and the save throws
+                // TASK_CHANGED.
+                task.Lock = GSqlDataAccess.GetNextSequence("VALRELIO.Workflow.Tasks.T_WF_TASK").ToString();
             }
             else
             {

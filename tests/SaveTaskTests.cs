@@ -114,6 +114,14 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Tests
             Assert.Equal("000002$TASK_CHANGED", e.Code);
             Assert.Equal("by first", TestData.Field("SELECT F_REMARK FROM T_WF_TASK_CONTENT WHERE F_ID=:F_KEY", id));
             Assert.Equal(0, TestData.Select("SELECT * FROM T_WF_TOKEN WHERE F_TASK_ID=:F_KEY", id).Rows.Count);
+
+            // Copies loaded after an update are caught the same way.
+            first = TestData.Load(id);
+            second = TestData.Load(id);
+            first.SetAttribute("F_REMARK", "by first again");
+            TestData.Save(first);
+            second.SetAttribute("F_REMARK", "by second");
+            Assert.Throws<VALRELIOTaskRepositoryEngineException>(delegate { TestData.Save(second); });
         }
     }
 }
