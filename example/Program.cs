@@ -38,7 +38,7 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Example
             Task approve = NewTask(flowID + "-3", flowID, "Approve the request");
             review.SetAttribute("F_PREV_ID", draft.ID);
             review.SetAttribute("F_NEXT_ID", approve.ID);
-            review.AddPervTaskOnly(draft);
+            review.AddPrevTaskOnly(draft);
             review.AddNextTaskOnly(approve);
 
             TaskToken token = new TaskToken(true);

@@ -110,7 +110,7 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Actions
             {
                 Task task = (Task)entry.Value;
                 if (!string.IsNullOrEmpty(task.ParentID) && (task.ParentID != task.ID)) task.SetParentOnly((Task)tasks[task.ParentID]);
-                if (!string.IsNullOrEmpty(task.PrevID) && tasks[task.PrevID] != null) task.AddPervTaskOnly((Task)tasks[task.PrevID]);
+                if (!string.IsNullOrEmpty(task.PrevID) && tasks[task.PrevID] != null) task.AddPrevTaskOnly((Task)tasks[task.PrevID]);
                 if (!string.IsNullOrEmpty(task.NextID) && tasks[task.NextID] != null) task.AddNextTaskOnly((Task)tasks[task.NextID]);
             }
         }

@@ -43,9 +43,9 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Tests
             Task second = TestData.NewTask(flowID + "-2", flowID);
             Task third = TestData.NewTask(flowID + "-3", flowID);
             second.SetParentOnly(first);
-            second.AddPervTaskOnly(first);
+            second.AddPrevTaskOnly(first);
             second.AddNextTaskOnly(third);
-            third.AddPervTaskOnly(second);
+            third.AddPrevTaskOnly(second);
             SaveTasks(second, null);
             first.SetAttribute("F_REMARK", "changed");
             third.SetAttribute("F_REMARK", "changed");

@@ -145,7 +145,7 @@ namespace VALRELIO.Workflow.Tasks
             this._parent = parent;
         }
 
-        public void AddPervTaskOnly(Task task)
+        public void AddPrevTaskOnly(Task task)
         {
             this._prevTasks.Add(task);
         }
