@@ -71,18 +71,18 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Actions
 
         private TaskVariable DoDataRowToVariable(DataSet dataset, DataRow row, Task task)
         {
-            TaskVariable var = new TaskVariable(false);
-            DataRowToAttributeObject(var, dataset, row);
-            var.Task = task;
-            return var;
+            TaskVariable variable = new TaskVariable(false);
+            DataRowToAttributeObject(variable, dataset, row);
+            variable.Task = task;
+            return variable;
         }
 
         private TaskUrger DoDataRowToUrger(DataSet dataset, DataRow row, Task task)
         {
-            TaskUrger ur = new TaskUrger(false);
-            DataRowToAttributeObject(ur, dataset, row);
-            ur.Task = task; 
-            return ur;
+            TaskUrger urger = new TaskUrger(false);
+            DataRowToAttributeObject(urger, dataset, row);
+            urger.Task = task;
+            return urger;
         }
 
         private TaskProphet DoDataRowToProphet(DataSet dataset, DataRow row, Task task)
@@ -120,7 +120,7 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Actions
         /// the one whose ID equals TaskID. When a whole flow is loaded, that task is the requested
         /// task, not the flow's first task.
         /// </summary>
-        protected Task DataSetToTask(DataSet tasks, DataSet contents, DataSet tokens, DataSet vars, DataSet props, DataSet urs, TaskDelegate dgt)
+        protected Task DataSetToTask(DataSet tasks, DataSet contents, DataSet tokens, DataSet variables, DataSet prophets, DataSet urgers, TaskDelegate taskDelegate)
         {
             Hashtable taskTable = new Hashtable();
             Task root = null;
@@ -153,25 +153,25 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Actions
                 DoDataRowToToken(tokens, row, task);
             }
 
-            foreach (DataRow row in vars.Tables[0].Rows)
+            foreach (DataRow row in variables.Tables[0].Rows)
             {
                 string taskID = row["F_TASK_ID"].ToString();
                 Task task = (Task)taskTable[taskID];
-                DoDataRowToVariable(vars, row, task);
+                DoDataRowToVariable(variables, row, task);
             }
 
-            foreach (DataRow row in props.Tables[0].Rows)
+            foreach (DataRow row in prophets.Tables[0].Rows)
             {
                 string taskID = row["F_TASK_ID"].ToString();
                 Task task = (Task)taskTable[taskID];
-                DoDataRowToProphet(props, row, task);
+                DoDataRowToProphet(prophets, row, task);
             }
 
-            foreach (DataRow row in urs.Tables[0].Rows)
+            foreach (DataRow row in urgers.Tables[0].Rows)
             {
                 string taskID = row["F_TASK_ID"].ToString();
                 Task task = (Task)taskTable[taskID];
-                DoDataRowToUrger(urs, row, task);
+                DoDataRowToUrger(urgers, row, task);
             }
 
             // Linking happens last, after all tasks exist, so previous, next and parent references
@@ -224,13 +224,13 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Actions
             DataSet tasks = DataAccess.SelectDataSet(sqls[0], new DataParameter[] { DoCreateKeyParameter(key) });
             DataSet contents = DataAccess.SelectDataSet(sqls[1], new DataParameter[] { DoCreateKeyParameter(key) });
             DataSet tokens = DataAccess.SelectDataSet(sqls[2], new DataParameter[] { DoCreateKeyParameter(key) });
-            DataSet vars = DataAccess.SelectDataSet(sqls[3], new DataParameter[] { DoCreateKeyParameter(key) });
-            DataSet urs = DataAccess.SelectDataSet(sqls[4], new DataParameter[] { DoCreateKeyParameter(key) });
-            DataSet props = DataAccess.SelectDataSet(sqls[5], new DataParameter[] { DoCreateKeyParameter(key) });
+            DataSet variables = DataAccess.SelectDataSet(sqls[3], new DataParameter[] { DoCreateKeyParameter(key) });
+            DataSet urgers = DataAccess.SelectDataSet(sqls[4], new DataParameter[] { DoCreateKeyParameter(key) });
+            DataSet prophets = DataAccess.SelectDataSet(sqls[5], new DataParameter[] { DoCreateKeyParameter(key) });
 
             // A missing task gives null here instead of the not-found exception.
             if (tasks.Tables[0].Rows.Count == 0) Task = null;
-            else Task = this.DataSetToTask(tasks, contents, tokens, vars, props, urs, null);
+            else Task = this.DataSetToTask(tasks, contents, tokens, variables, prophets, urgers, null);
         }
     }
 }
