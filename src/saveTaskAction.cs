@@ -66,11 +66,11 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Actions
         /// Builds one INSERT for a new object with all attributes, or an UPDATE with only the
         /// changed ones, keyed by F_ID. It resets change tracking as it goes.
         /// </summary>
-        private void DoSaveAttributeObject(AttributeObject obj, string tableName, out string sql2, out DataParameter[] dataParameters2)
+        private void DoSaveAttributeObject(AttributeObject obj, string tableName, out string sql, out DataParameter[] dataParameters)
         {
             string sqlFields = "";
             string sqlParameters = "";
-            string sql2Str = "";
+            string sqlAssignments = "";
             Dictionary<string, object> attributes = obj.IsNew ? obj.Attributes : obj.ChangedAttributes;
             int i = 0;
             DataParameter[] dps = new DataParameter[attributes.Count];
@@ -83,7 +83,7 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Actions
                 }
                 else
                 {
-                    sql2Str = sql2Str + (sql2Str == "" ? "" : ", ") + string.Format("{0}={1}", pair.Key, ":" + pair.Key);
+                    sqlAssignments = sqlAssignments + (sqlAssignments == "" ? "" : ", ") + string.Format("{0}={1}", pair.Key, ":" + pair.Key);
                 }
                 object value = obj.GetAttributeObject(pair.Key);
                 DataParameter dp = DoCreateParameter(pair.Key, value);
@@ -99,15 +99,14 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Actions
                 dps[dps.Length - 1] = DoCreateWhereParameter("F_ID", obj.GetStringAttribute("F_ID"));
             }
 
-            string sql1 = obj.IsNew ? 
+            sql = obj.IsNew ? 
                 string.Format("INSERT INTO {0}({1}) VALUES({2})", tableName, sqlFields,sqlParameters) : 
-                string.Format("UPDATE {0} SET {1} WHERE F_ID=:W_F_ID", tableName, sql2Str);
-            sql2 = sql1;
-            dataParameters2 = dps;
+                string.Format("UPDATE {0} SET {1} WHERE F_ID=:W_F_ID", tableName, sqlAssignments);
+            dataParameters = dps;
             obj.Reset();
         }
 
-        private void DoSaveAttributeObject2(AttributeObject obj, string tableName)
+        private void DoQueueAttributeObject(AttributeObject obj, string tableName)
         {
             string sql;
             DataParameter[] dps;
@@ -121,7 +120,7 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Actions
         /// item. Any other field goes only to the first item that lists it or has no Fields list,
         /// because of the break below.
         /// </summary>
-        private void DoSQL(AttributeObject obj, params SaveAttributeObjectItem[] items)
+        private void DoCollectFields(AttributeObject obj, params SaveAttributeObjectItem[] items)
         {
             Dictionary<string, object> attributes = obj.IsNew ? obj.Attributes : obj.ChangedAttributes;
             foreach (KeyValuePair<string, object> pair in attributes)
@@ -179,50 +178,50 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Actions
         /// <summary>
         /// Turns each item's collected fields into one statement. Items with no fields are skipped.
         /// </summary>
-        private void DoSQL2(AttributeObject obj, params SaveAttributeObjectItem[] items)
+        private void DoQueueItems(AttributeObject obj, params SaveAttributeObjectItem[] items)
         {
             for (int i = 0; i < items.Length; i++)
             {
                 SaveAttributeObjectItem item = items[i];
                 if (string.IsNullOrEmpty(item.SQL) && string.IsNullOrEmpty(item.FieldSQL)) continue;
-                string sql1 = "";
+                string itemSQL = "";
                 if (obj.IsNew)
                 {
                     // An insert with a single parameter, which would hold only a common key, is
                     // not issued.
-                    if (item.Parameters.Count > 1) sql1 = string.Format("INSERT INTO {0}({1}) VALUES({2})", item.Table, item.FieldSQL, item.ParameterSQL);
+                    if (item.Parameters.Count > 1) itemSQL = string.Format("INSERT INTO {0}({1}) VALUES({2})", item.Table, item.FieldSQL, item.ParameterSQL);
                 }
                 else
                 {
-                    string sql2 = "";
+                    string whereSQL = "";
                     for (int j = 0; j < item.WhereFields.Length; j++)
                     {
                         // The where clause uses the old values from before this change. An UPDATE
                         // therefore only matches the row as it was when loaded.
-                        string id = obj.GetOldStringAttribute(item.WhereFields[j], obj.GetStringAttribute(item.WhereFields[j]));
-                        if (sql2.Equals(""))
-                            sql2 = string.Format("{0}=:W_{0}", item.WhereFields[j]);
+                        string oldValue = obj.GetOldStringAttribute(item.WhereFields[j], obj.GetStringAttribute(item.WhereFields[j]));
+                        if (whereSQL.Equals(""))
+                            whereSQL = string.Format("{0}=:W_{0}", item.WhereFields[j]);
                         else
-                            sql2 = string.Format("{0} AND {1}=:W_{1}", sql2, item.WhereFields[j]);
-                        item.Parameters.Add(DoCreateWhereParameter(item.WhereFields[j], id));
+                            whereSQL = string.Format("{0} AND {1}=:W_{1}", whereSQL, item.WhereFields[j]);
+                        item.Parameters.Add(DoCreateWhereParameter(item.WhereFields[j], oldValue));
                     }
 
-                    sql1 = string.Format("UPDATE {0} SET {1} WHERE {2}", item.Table, item.SQL, sql2);
+                    itemSQL = string.Format("UPDATE {0} SET {1} WHERE {2}", item.Table, item.SQL, whereSQL);
                 }
-                if (string.IsNullOrEmpty(sql1)) continue;
-                SQLItem sql = new SQLItem(sql1, item.Table, item.Parameters.ToArray());
+                if (string.IsNullOrEmpty(itemSQL)) continue;
+                SQLItem sql = new SQLItem(itemSQL, item.Table, item.Parameters.ToArray());
                 DoAddSQL(sql);
             }
         }
 
-        private void DoSaveAttributeObject2(AttributeObject obj, params SaveAttributeObjectItem[] items)
+        private void DoQueueAttributeObject(AttributeObject obj, params SaveAttributeObjectItem[] items)
         {
-            DoSQL(obj, items);
-            DoSQL2(obj, items);
+            DoCollectFields(obj, items);
+            DoQueueItems(obj, items);
             obj.Reset();
         }
 
-        private void DoSaveTask2(Task task)
+        private void DoSaveTaskAttributes(Task task)
         {
             // With no changed attributes, nothing is queued for the task row, but its tokens and
             // other children are still saved by the caller.
@@ -253,7 +252,7 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Actions
             // the task table only.
             taskItem.CommonFieldSizes = new int[] { 0, 0, 60, 60 };
             taskItem.WhereFields = new string[] { "F_ID", "F_LOCK" };
-            DoSaveAttributeObject2(task, taskContentItem, taskItem);
+            DoQueueAttributeObject(task, taskContentItem, taskItem);
         }
 
         protected void DoSaveTask(Task task)
@@ -265,7 +264,7 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Actions
                 task.Reset();
                 return;
             }
-            DoSaveTask2(task);
+            DoSaveTaskAttributes(task);
             for (int i = 0; i < task.Tokens.Count; i++)
             {
                 //save
@@ -280,22 +279,22 @@ namespace VALRELIO.Workflow.TaskRepositoryEngines.Actions
                     // The token's variables are serialized into Content before saving, so variable
                     // edits are persisted.
                     token.Content = token.VariablesString;
-                    DoSaveAttributeObject2(token, "T_WF_TOKEN");
+                    DoQueueAttributeObject(token, "T_WF_TOKEN");
                 }
             }
             for (int i = 0; i < task.Variables.Count; i++)
             {
                 //save
-                if (task.Variables[i].Changed) DoSaveAttributeObject2(task.Variables[i], "T_WF_VARIABLE");
+                if (task.Variables[i].Changed) DoQueueAttributeObject(task.Variables[i], "T_WF_VARIABLE");
             }
             for (int i = 0; i < task.Urgers.Count; i++)
             {
                 //save
-                if (task.Urgers[i].Changed) DoSaveAttributeObject2(task.Urgers[i], "T_WF_URGER");
+                if (task.Urgers[i].Changed) DoQueueAttributeObject(task.Urgers[i], "T_WF_URGER");
             }
             for (int i = 0; i < task.Prophets.Count; i++)
             {
-                if (task.Prophets[i].Changed) DoSaveAttributeObject2(task.Prophets[i], "T_WF_PROPHET");
+                if (task.Prophets[i].Changed) DoQueueAttributeObject(task.Prophets[i], "T_WF_PROPHET");
             }
         }
 
