@@ -9,8 +9,14 @@ if ! command -v pg_lsclusters > /dev/null; then
     apt-get install -y postgresql
 fi
 
-read -r version cluster port status rest < <(pg_lsclusters -h | head -n 1)
-if [ "$status" != "online" ]; then
+read -r version cluster port rest < <(pg_lsclusters -h | head -n 1)
+if ! pg_isready -q -p "$port"; then
+    # A machine restored from a snapshot can keep the socket lock of a server that no longer runs,
+    # and its PID may now be another process's, which blocks the start.
+    lock="/var/run/postgresql/.s.PGSQL.$port.lock"
+    if [ -f "$lock" ] && ! ps -p "$(head -n 1 "$lock")" -o comm= | grep -q postgres; then
+        rm -f "$lock" "/var/run/postgresql/.s.PGSQL.$port"
+    fi
     pg_ctlcluster "$version" "$cluster" start
 fi
 
